@@ -17,9 +17,9 @@ namespace ADODB
 
     public class Field
     {
-        public String Name;
-        public DataTypeEnum Type;
-        public int DefinedSize;
+        internal String Name;
+        internal DataTypeEnum Type;
+        internal int DefinedSize;
         // The value of the row being added.
         public Object Value { get; set; }
     }
