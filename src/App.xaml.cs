@@ -22,14 +22,22 @@ namespace JaldaVia
                 String sInputFile = "RecKeysOut.xml";
                 String sOutputFile = "VecInstallKeysSrc.xml";
                 sOutputFile = sPath + sOutputFile;
-                //Load a Key Recover document
-                fXml.Load(sPath + sInputFile);
-
-                // A first node with any other name exits without writing output.
-                if (fXml.FirstChild.Name == "RecoverKeys")
+                try
                 {
-                    RecKey recKey = new RecKey();
-                    recKey.ConvertToVNXML(fXml, sOutputFile);
+                    //Load a Key Recover document
+                    fXml.Load(sPath + sInputFile);
+
+                    // A root element with any other name exits without writing output.
+                    if (fXml.DocumentElement.Name == "RecoverKeys")
+                    {
+                        RecKey recKey = new RecKey();
+                        recKey.ConvertToVNXML(fXml, sOutputFile);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // A missing or malformed input file is logged, and the app still shuts down.
+                    MqEventLog.LogError(ex);
                 }
             }
             else

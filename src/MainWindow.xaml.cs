@@ -89,6 +89,9 @@ namespace JaldaVia
                     }
                 }
 
+                // ADO's Save fails on an existing file, so the previous output is removed first.
+                System.IO.File.Delete(outputFileName);
+
                 // Saving is the last step, so any earlier exception leaves no output file.
                 recordset.Save(outputFileName, ADODB.PersistFormatEnum.adPersistXML);
 

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Text;
 using System.Xml;
 
@@ -71,8 +72,9 @@ namespace ADODB
             const String dt = "uuid:C2F41010-65B3-11d1-A29F-00AA00C14882";
             const String rs = "urn:schemas-microsoft-com:rowset";
             const String z = "#RowsetSchema";
-            XmlWriterSettings settings = new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true, OmitXmlDeclaration = true };
-            using (XmlWriter writer = XmlWriter.Create((String)Destination, settings))
+            XmlWriterSettings settings = new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true, OmitXmlDeclaration = true, CloseOutput = true };
+            // Like ADO, Save refuses to overwrite an existing file.
+            using (XmlWriter writer = XmlWriter.Create(new FileStream((String)Destination, FileMode.CreateNew), settings))
             {
                 writer.WriteStartElement("xml");
                 writer.WriteAttributeString("xmlns", "s", null, s);

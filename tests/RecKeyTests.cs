@@ -27,6 +27,7 @@ namespace JaldaVia.Tests
             String output = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
             try
             {
+                File.WriteAllText(output, "<old/>");
                 new RecKey().ConvertToVNXML(report, output);
 
                 XmlDocument saved = new XmlDocument();
