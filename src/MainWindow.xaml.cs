@@ -69,9 +69,9 @@ namespace JaldaVia
                             // GetAttribute returns an empty string for a missing attribute, so the
                             // empty checks below also reject absent attributes.
                             String sInternalType = xmlDataTag.GetAttribute("typeInternal");
-                            String sAppName      = System.Convert.ToString(xmlDataTag.GetAttribute("name"));
-                            String sLicenseKey   = System.Convert.ToString(xmlDataTag.GetAttribute("value"));
-                            String sDeviceName   = System.Convert.ToString(xmlComputerTag.GetAttribute("computerName"));
+                            String sAppName      = xmlDataTag.GetAttribute("name");
+                            String sLicenseKey   = xmlDataTag.GetAttribute("value");
+                            String sDeviceName   = xmlComputerTag.GetAttribute("computerName");
                             if (IsTypeToImport(sInternalType))
                             {
                                 if (sAppName != "" && sLicenseKey != "" && sDeviceName != "") 
